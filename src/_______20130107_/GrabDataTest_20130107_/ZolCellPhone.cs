@@ -110,7 +110,7 @@ namespace GrabDataTest
                             {
                                 //== 下载图片
                                 string p_name = Path.GetFileName(p_url.Substring(index, p_url.Length - index).Replace("/", ""));
-                                string save_path = GetImageSavePath("E:\\抓数据\\中关村三星手机图片\\", p_name);
+                                string save_path = GetImageSavePath("E:\\抓数据\\中关村三星手机图片", p_name);
                                 if (save_path == null)
                                 {
                                     continue;
