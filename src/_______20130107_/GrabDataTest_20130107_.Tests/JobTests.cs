@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using GrabDataTest;
 using Sites;
@@ -42,10 +43,7 @@ namespace GrabDataTest_20130107_.Tests
             Directory.CreateDirectory(ZolPictures);
             Directory.CreateDirectory(BookPictures);
             Directory.CreateDirectory("E:\\grabData");
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             SiteServer server = new SiteServer(catalogue, 2);
             server.Start(port);
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
@@ -53,8 +51,7 @@ namespace GrabDataTest_20130107_.Tests
             {
                 using (form)
                 {
-                    form.GetType().GetMethod("backgroundWorker1_DoWork", BindingFlags.Instance | BindingFlags.NonPublic)
-                        .Invoke(form, new object[] { null, new DoWorkEventArgs(null) });
+                    Call(form, "backgroundWorker1_DoWork", null, new DoWorkEventArgs(null));
                 }
             }
             finally
@@ -64,6 +61,20 @@ namespace GrabDataTest_20130107_.Tests
             DataSet written = new DataSet();
             written.ReadXml(xmlPath);
             return written.Tables["tbl"].Rows.Cast<DataRow>().ToArray();
+        }
+
+        private static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
+        private static object Call(Form form, string method, object sender, EventArgs e)
+        {
+            return form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { sender, e });
         }
 
         private static string Value(DataRow row, string column)
@@ -132,6 +143,23 @@ namespace GrabDataTest_20130107_.Tests
             items[0]["pic"] = "http://img.example.com/pictures/";
             DataRow[] rows = RunJob((Form)Activator.CreateInstance(form), catalogue, xmlPath);
             Assert.Equal(items.Skip(1).Select(item => Path.GetFileName(Value(item, "pic"))), rows.Select(row => Value(row, "fileName")));
+        }
+
+        /// <summary>
+        /// 网站连不上（Get_HttpAll 返回 "wrong"）时抓数据结束，不再反复取同一页
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(ZolCellPhone))]
+        [InlineData(typeof(MicrosoftBook))]
+        [InlineData(typeof(ShenZenA))]
+        public void SiteUnreachable_GrabEnds(Type form)
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + FreePort());
+            using (Form grab = (Form)Activator.CreateInstance(form))
+            {
+                Task work = Task.Run(() => Call(grab, "backgroundWorker1_DoWork", null, new DoWorkEventArgs(null)));
+                Assert.True(work.Wait(TimeSpan.FromSeconds(60)), "抓数据没有结束");
+            }
         }
     }
 }

@@ -101,6 +101,7 @@ namespace GrabDataTest
                     
                     //判断是否已取完数据
                     bool err = all.Contains("wrong");
+                    moveNext = !err;
                     if (!err)
                     {
                         string test = Common.ResolverAndOutput(all, "<ul><li class=\"clearfix\">", "</ul>", "<div class=\"listitem pic\"(?<content>.+?)</div>", 1, false);

@@ -94,6 +94,7 @@ namespace GrabDataTest
                     string url = "http://app.finance.ifeng.com/list/stock.php?t=sa&f=chg_pct&o=desc&p=" + page.ToString();
                     string all = Common.Get_HttpAll(url, "utf-8");
                     bool err = all.Contains("wrong");
+                    moveNext = !err;
                     if (!err)
                     {
                         string test = Common.JieQuString(all, "<table", "</table>");

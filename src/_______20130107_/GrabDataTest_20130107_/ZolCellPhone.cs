@@ -92,6 +92,7 @@ namespace GrabDataTest
                     string all = Common.Get_HttpAll(url, "GB2312");
                     //判断是否已取完数据
                     bool err = all.Contains("wrong");
+                    moveNext = !err;
                     if (!err)
                     {
                         string test = Common.ResolverAndOutput(all, "", "", "<div class=\"list-item clearfix\">(?<content>.+?)target=\"_blank\">查询底价</a>", 1, false);
