@@ -161,5 +161,37 @@ namespace GrabDataTest_20130107_.Tests
                 Assert.True(work.Wait(TimeSpan.FromSeconds(60)), "抓数据没有结束");
             }
         }
+
+        /// <summary>
+        /// 抓数据进行中再按 获取数据：不出异常，进行中的抓取照常
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(ZolCellPhone))]
+        [InlineData(typeof(MicrosoftBook))]
+        [InlineData(typeof(ShenZenA))]
+        public void ClickWhileGrabbing_IsIgnored(Type form)
+        {
+            //收下连接却不应答：抓取停在第一页
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+            using (Form grab = (Form)Activator.CreateInstance(form))
+            {
+                BackgroundWorker worker = (BackgroundWorker)form.GetField("backgroundWorker1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(grab);
+                //不弹出完成的对话框
+                worker.RunWorkerCompleted -= (RunWorkerCompletedEventHandler)Delegate.CreateDelegate(typeof(RunWorkerCompletedEventHandler), grab,
+                    form.GetMethod("backgroundWorker1_RunWorkerCompleted", BindingFlags.Instance | BindingFlags.NonPublic));
+                try
+                {
+                    Call(grab, "btnGetData_Click", null, EventArgs.Empty);
+                    Call(grab, "btnGetData_Click", null, EventArgs.Empty);
+                    Assert.True(worker.IsBusy);
+                }
+                finally
+                {
+                    silent.Stop();
+                }
+            }
+        }
     }
 }

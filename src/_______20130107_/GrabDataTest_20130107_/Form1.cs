@@ -66,6 +66,11 @@ namespace GrabDataTest
         #region 3---按钮事件
         private void btnGetData_Click(object sender, EventArgs e)
         {
+            //正在抓取时不再开始
+            if (backgroundWorker1.IsBusy)
+            {
+                return;
+            }
             timer1.Enabled = true;
             timer1.Start();//开始计数
             //开始抓取数据
