@@ -23,7 +23,7 @@ namespace GrabDataTest
         private void timer1_Tick(object sender, EventArgs e)
         {
             duration++;
-            lbTime.Text = "用时：" + GetTimeBySecount(int.Parse(duration.ToString().Trim()));
+            lbTime.Text = "用时：" + GetTimeBySecount(duration);
         }
         /// <summary>
         /// 根据秒数返回时分秒
@@ -142,7 +142,7 @@ namespace GrabDataTest
                                     dr["price"] = Common.JieQuString(book_all, "<b id=\"d_price\" class=\"d_price \"><span class=\"yen\">&yen;</span>", "</b>");
                                     string author = Common.JieQuString(book_all, "<li><span class=\"c1\"><span class=\"ws2\">作 者：</span>", "</span></li>");
                                     string authorRes = Common.ResolverAndOutput(author, "", "", "target=\"_blank\">(?<content>.+?)</a>", 1, false).Replace("$~", ",").Replace("target=\"_blank\">", "").Replace("</a>", "");
-                                    dr["author"] = authorRes.ToString();
+                                    dr["author"] = authorRes;
                                     dr["publish"] = Common.JieQuString(Common.JieQuString(book_all, "<li><span class=\"c1\"><span class=\"ws1\">出 版 社：</span>", "</span></li>"), ">", "</a>");
                                     dr["publishDate"] = Common.JieQuString(book_all, "<li><span class=\"c1\">出版时间：", "</span></li>");
                                     dr["publishCount"] = Common.JieQuString(book_all, "<span class=\"c3\"><span class=\"ws2\">版 次：</span>", "</span>");

@@ -20,7 +20,7 @@ namespace GrabDataTest
         private void timer1_Tick(object sender, EventArgs e)
         {
             duration++;
-            lbTime.Text = "用时：" + GetTimeBySecount(int.Parse(duration.ToString().Trim()));
+            lbTime.Text = "用时：" + GetTimeBySecount(duration);
         }
         /// <summary>
         /// 根据秒数返回时分秒
